@@ -71,6 +71,7 @@ namespace SoldaZo.VpnUtility
             Dialer.Options = new RasDialOptions(false, false, false, false, false, false, false, false, false, false, false);
 
             Dialer.DialCompleted += Dialer_DialCompleted;
+            Dialer.StateChanged += Dialer_StateChanged;
 
             DeSerialize();
         }
@@ -111,11 +112,11 @@ namespace SoldaZo.VpnUtility
                 if (promptOnExitIfConnected)
                 {
                     ef = new ExitForm();
-                    SavePromptOnExitIfConnected(!ef.getDoNotShowAgain());
                     if (ef.ShowDialog() == DialogResult.Cancel)
                     {
                         return;
                     }
+                    SavePromptOnExitIfConnected(!ef.getDoNotShowAgain());
                 }
 
                 //we've decided to close even if it's connected or busy connecting
