@@ -256,16 +256,19 @@ namespace VpnUtility.Tests
         public void OptionsOkSavesAllSixAndCancelSavesNone()
         {
             Start();
-            Button options = Control<Button>("optionsButton");
-            try
+            void ToggleAllThenClick(string button)
             {
                 Answer<Options>(o =>
                 {
                     foreach (CheckBox box in o.Controls.OfType<CheckBox>())
                         box.Checked = !box.Checked;
-                    Click(o, "okButton");
+                    Click(o, button);
                 });
-                options.PerformClick();
+                Control<Button>("optionsButton").PerformClick();
+            }
+            try
+            {
+                ToggleAllThenClick("okButton");
 
                 Assert.True(Manager.AutoStart && Manager.AutoConnect && Manager.sendToTrayAfterConnect && Manager.startInSystemTray);
                 Assert.False(Manager.showConnectedDialog || Manager.promptOnExitIfConnected);
@@ -274,13 +277,7 @@ namespace VpnUtility.Tests
                 Assert.Equal(typeof(Manager).Assembly.Location, Registry.GetValue(Manager.startupRegKey, Manager.appName, null));
 
                 string saved = Ini;
-                Answer<Options>(o =>
-                {
-                    foreach (CheckBox box in o.Controls.OfType<CheckBox>())
-                        box.Checked = !box.Checked;
-                    Click(o, "cancelButton");
-                });
-                options.PerformClick();
+                ToggleAllThenClick("cancelButton");
 
                 Assert.True(Manager.AutoStart && Manager.AutoConnect && Manager.sendToTrayAfterConnect && Manager.startInSystemTray);
                 Assert.Equal(saved, Ini);
