@@ -455,6 +455,7 @@ namespace SoldaZo.VpnUtility
 					cf.ShowDialog();
 					if ( cf.DialogResult == DialogResult.OK )
 						Manager.SaveShowConnectedDialog( !cf.getDoNotShowAgain() );
+					cf.Dispose();
 				}
 			}
 			else

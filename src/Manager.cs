@@ -8,6 +8,8 @@ using SoldaZo.VpnUtility.Properties;
 using Microsoft.Win32;
 using System.Reflection;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace SoldaZo.VpnUtility
 {
@@ -127,11 +129,13 @@ namespace SoldaZo.VpnUtility
 
                 lock (monitor)
                 {
-                    // Blocks until the dialer is idle and the handle no longer resolves to an
-                    // active connection.
+                    // Waits until the dialer is idle and the handle no longer resolves to an active
+                    // connection. The dial events are marshalled to this thread, so it runs them
+                    // while it waits.
                     while (BusyOrConnected())
                     {
-                        Monitor.Wait(monitor);
+                        Monitor.Wait(monitor, 100);
+                        Application.DoEvents();
                     }
                 }
             }
@@ -157,7 +161,8 @@ namespace SoldaZo.VpnUtility
 
         /// <summary>
         /// Errors are swallowed so a missing or locked phone book does not stop Connect or Exit.
-        /// The opened flag is cleared so the next AddEntryToPhonebook opens the file again.
+        /// A new book replaces the disposed one and the opened flag is cleared, so the next
+        /// AddEntryToPhonebook opens the file again.
         /// </summary>
         private void deletePhoneBook()
         {
@@ -167,6 +172,7 @@ namespace SoldaZo.VpnUtility
                 customPhoneBook.Dispose();
 
                 File.Delete(phoneBookName);
+                customPhoneBook = new RasPhoneBook();
                 customPhoneBookOpened = false;
             }
             catch (Exception e)
@@ -187,8 +193,8 @@ namespace SoldaZo.VpnUtility
 
             Host = props.read("host", "");
             Username = props.read("username", "");
-            Password1 = props.read("password1", "");
-            Password2 = props.read("password2", "");
+            Password1 = Unprotect(props.read("password1", ""));
+            Password2 = Unprotect(props.read("password2", ""));
             AutoConnect = props.read("autoconnect", "0") == "1";
             startInSystemTray = props.read("startinsystemtray", "0") == "1";
 
@@ -219,7 +225,8 @@ namespace SoldaZo.VpnUtility
 
         /// <summary>
         /// Each Save method updates the in-memory value first and writes it only while saving is
-        /// enabled. Host and username are trimmed before they are stored.
+        /// enabled. Host, username and passwords are trimmed before they are stored, and the
+        /// passwords are stored encrypted for the current Windows user.
         /// </summary>
         public void SaveHost(string x)
         {
@@ -237,17 +244,38 @@ namespace SoldaZo.VpnUtility
 
         public void SavePassword1(string x)
         {
-            Password1 = x;
+            Password1 = x.Trim();
 
             if (doNotSaveCredentials) return;
-            props.write("password1", Password1);
+            props.write("password1", Protect(Password1));
         }
 
         public void SavePassword2(string x)
         {
             Password2 = x.Trim();
             if (doNotSaveCredentials) return;
-            props.write("password2", Password2);
+            props.write("password2", Protect(Password2));
+        }
+
+        private static string Protect(string x)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(x), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// A value that does not decrypt was stored in plain text by an earlier version and is read
+        /// as it stands.
+        /// </summary>
+        private static string Unprotect(string x)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(x), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return x;
+            }
         }
 
         public void SaveAutoConnect(bool x)
@@ -407,6 +435,7 @@ namespace SoldaZo.VpnUtility
             notifyIcon.BalloonTipTitle = "SoldaZo VPN Utility";
             notifyIcon.BalloonTipText = text;
             notifyIcon.BalloonTipIcon = isError ? ToolTipIcon.Error : ToolTipIcon.Info;
+            notifyIcon.BalloonTipClicked -= new EventHandler(notifyIcon_BalloonTipClicked);
             notifyIcon.BalloonTipClicked += new EventHandler(notifyIcon_BalloonTipClicked);
             notifyIcon.ShowBalloonTip(10000);
         }
@@ -516,7 +545,7 @@ namespace SoldaZo.VpnUtility
             else if (e.Error != null)
             {
                 this.MainForm.StatusTextBoxAppend(e.Error.ToString());
-                ShowBalloonTip(false, Resources.connectionError);
+                ShowBalloonTip(true, Resources.connectionError);
             }
             else if (e.Connected)
 

@@ -40,10 +40,10 @@ namespace SoldaZo.VpnUtility
         /// </summary>
         public string read(string Key, string defawlt)
         {
-            StringBuilder result = new StringBuilder(255);
-            // Values beyond 254 characters come back truncated, as 255 includes the terminator; a
+            StringBuilder result = new StringBuilder(1024);
+            // Values beyond 1023 characters come back truncated, as 1024 includes the terminator; a
             // missing key yields defawlt.
-            GetPrivateProfileString("VPN", Key, defawlt, result, 255, path);
+            GetPrivateProfileString("VPN", Key, defawlt, result, 1024, path);
             return result.ToString();
         }
     }

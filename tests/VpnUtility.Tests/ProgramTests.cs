@@ -179,7 +179,17 @@ namespace VpnUtility.Tests
             Assert.True(Control<Label>("passwordMismatch").Visible);
             Control<TextBox>("Password2").Text = "pw";
             Assert.True(form.ConnectButton.Enabled);
-            Assert.Equal("[VPN]\nhost=vpn.test\nusername=bob\npassword1=pw\npassword2=pw\n".Split('\n').OrderBy(l => l), Ini.Split('\n').OrderBy(l => l));
+            Assert.Equal("[VPN]\nhost=vpn.test\nusername=bob\n".Split('\n').OrderBy(l => l), Ini.Split('\n').Where(l => !l.StartsWith("password")).OrderBy(l => l));
+            // The passwords are stored encrypted and read back as typed.
+            Assert.DoesNotContain("=pw", Ini);
+            Manager stored = new Manager(null, null);
+            Assert.Equal("pw", stored.Password1);
+            Assert.Equal("pw", stored.Password2);
+
+            // Spaces round both passwords are dropped alike, so they still match.
+            Control<TextBox>("Password1").Text = " pw ";
+            Control<TextBox>("Password2").Text = " pw ";
+            Assert.True(form.ConnectButton.Enabled);
 
             Control<TextBox>("Host").Text = "";
             Assert.False(form.ConnectButton.Enabled);
