@@ -67,9 +67,9 @@ namespace SoldaZo.VpnUtility {
         }
 
         private void disconnectItem_Click(object sender, System.EventArgs e) {
-            // This reuses the dial button handler with null sender and args, so that handler must
+            // This reuses the connect button handler with null sender and args, so that handler must
             // not depend on them.
-            mainForm.DialButton_Click(null, null);
+            mainForm.ConnectButton_Click(null, null);
         }
 
         private void ShowIntroForm() {

@@ -39,7 +39,7 @@ namespace SoldaZo.VpnUtility
 		private Image usFlag = ( Image )Properties.Resources.ResourceManager.GetObject( "us_64x64" );
 		private Image ukFlag = ( Image )Properties.Resources.ResourceManager.GetObject( "uk_64x64" );
 		private CheckBox doNotSave;
-		private GroupBox groupBox1;
+		private GroupBox accountGroupBox;
 		private GroupBox statusGroupBox;
 		private Button optionsButton;
 
@@ -48,7 +48,7 @@ namespace SoldaZo.VpnUtility
 
 		public NotifyIcon notifyIcon { get; set; }
 		private LinkLabel buyVPN;
-		private LinkLabel linkLabel1;
+		private LinkLabel whatsMyIp;
 		private System.Windows.Forms.Timer timer;
 		private long elapsed;
 		private System.Windows.Forms.Timer rotateLogoTimer;
@@ -98,13 +98,13 @@ namespace SoldaZo.VpnUtility
 			this.versionLabel = new System.Windows.Forms.Label();
 			this.countryFlag = new System.Windows.Forms.PictureBox();
 			this.doNotSave = new System.Windows.Forms.CheckBox();
-			this.groupBox1 = new System.Windows.Forms.GroupBox();
+			this.accountGroupBox = new System.Windows.Forms.GroupBox();
 			this.statusGroupBox = new System.Windows.Forms.GroupBox();
 			this.optionsButton = new System.Windows.Forms.Button();
 			this.buyVPN = new System.Windows.Forms.LinkLabel();
-			this.linkLabel1 = new System.Windows.Forms.LinkLabel();
+			this.whatsMyIp = new System.Windows.Forms.LinkLabel();
 			((System.ComponentModel.ISupportInitialize)(this.countryFlag)).BeginInit();
-			this.groupBox1.SuspendLayout();
+			this.accountGroupBox.SuspendLayout();
 			this.statusGroupBox.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -113,7 +113,7 @@ namespace SoldaZo.VpnUtility
 			resources.ApplyResources(this.ConnectButton, "ConnectButton");
 			this.ConnectButton.Name = "ConnectButton";
 			this.ConnectButton.UseVisualStyleBackColor = true;
-			this.ConnectButton.Click += new System.EventHandler(this.DialButton_Click);
+			this.ConnectButton.Click += new System.EventHandler(this.ConnectButton_Click);
 			// 
 			// StatusTextBox
 			// 
@@ -230,18 +230,18 @@ namespace SoldaZo.VpnUtility
 			this.doNotSave.UseVisualStyleBackColor = true;
 			this.doNotSave.CheckedChanged += new System.EventHandler(this.doNotSave_CheckedChanged);
 			// 
-			// groupBox1
+			// accountGroupBox
 			// 
-			this.groupBox1.Controls.Add(this.doNotSave);
-			this.groupBox1.Controls.Add(this.countryFlag);
-			this.groupBox1.Controls.Add(this.passwordMismatch);
-			this.groupBox1.Controls.Add(this.Host);
-			this.groupBox1.Controls.Add(this.Username);
-			this.groupBox1.Controls.Add(this.Password1);
-			this.groupBox1.Controls.Add(this.Password2);
-			resources.ApplyResources(this.groupBox1, "groupBox1");
-			this.groupBox1.Name = "groupBox1";
-			this.groupBox1.TabStop = false;
+			this.accountGroupBox.Controls.Add(this.doNotSave);
+			this.accountGroupBox.Controls.Add(this.countryFlag);
+			this.accountGroupBox.Controls.Add(this.passwordMismatch);
+			this.accountGroupBox.Controls.Add(this.Host);
+			this.accountGroupBox.Controls.Add(this.Username);
+			this.accountGroupBox.Controls.Add(this.Password1);
+			this.accountGroupBox.Controls.Add(this.Password2);
+			resources.ApplyResources(this.accountGroupBox, "accountGroupBox");
+			this.accountGroupBox.Name = "accountGroupBox";
+			this.accountGroupBox.TabStop = false;
 			// 
 			// statusGroupBox
 			// 
@@ -250,7 +250,7 @@ namespace SoldaZo.VpnUtility
 			resources.ApplyResources(this.statusGroupBox, "statusGroupBox");
 			this.statusGroupBox.Name = "statusGroupBox";
 			this.statusGroupBox.TabStop = false;
-			this.statusGroupBox.Enter += new System.EventHandler(this.groupBox2_Enter);
+			this.statusGroupBox.Enter += new System.EventHandler(this.statusGroupBox_Enter);
 			// 
 			// optionsButton
 			// 
@@ -266,12 +266,12 @@ namespace SoldaZo.VpnUtility
 			this.buyVPN.TabStop = true;
 			this.buyVPN.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.buyVPN_LinkClicked);
 			// 
-			// linkLabel1
+			// whatsMyIp
 			// 
-			resources.ApplyResources(this.linkLabel1, "linkLabel1");
-			this.linkLabel1.Name = "linkLabel1";
-			this.linkLabel1.TabStop = true;
-			this.linkLabel1.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+			resources.ApplyResources(this.whatsMyIp, "whatsMyIp");
+			this.whatsMyIp.Name = "whatsMyIp";
+			this.whatsMyIp.TabStop = true;
+			this.whatsMyIp.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.whatsMyIp_LinkClicked);
 			// 
 			// MainForm
 			// 
@@ -279,7 +279,7 @@ namespace SoldaZo.VpnUtility
 			resources.ApplyResources(this, "$this");
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.CancelButton = this.help;
-			this.Controls.Add(this.linkLabel1);
+			this.Controls.Add(this.whatsMyIp);
 			this.Controls.Add(this.buyVPN);
 			this.Controls.Add(this.optionsButton);
 			this.Controls.Add(this.versionLabel);
@@ -292,7 +292,7 @@ namespace SoldaZo.VpnUtility
 			this.Controls.Add(this.hostLabel);
 			this.Controls.Add(this.StatusTextBox);
 			this.Controls.Add(this.ConnectButton);
-			this.Controls.Add(this.groupBox1);
+			this.Controls.Add(this.accountGroupBox);
 			this.Controls.Add(this.statusGroupBox);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
@@ -300,8 +300,8 @@ namespace SoldaZo.VpnUtility
 			this.Tag = "vpn";
 			this.Load += new System.EventHandler(this.MainForm_Load);
 			((System.ComponentModel.ISupportInitialize)(this.countryFlag)).EndInit();
-			this.groupBox1.ResumeLayout(false);
-			this.groupBox1.PerformLayout();
+			this.accountGroupBox.ResumeLayout(false);
+			this.accountGroupBox.PerformLayout();
 			this.statusGroupBox.ResumeLayout(false);
 			this.statusGroupBox.PerformLayout();
 			this.ResumeLayout(false);
@@ -333,7 +333,7 @@ namespace SoldaZo.VpnUtility
 			// Read after InitializeComponent so it holds the designer's back colour, which the
 			// Leave handlers restore.
 			inactiveColor = Host.BackColor;
-			FormClosing += new System.Windows.Forms.FormClosingEventHandler( this.Form1_FormClosing );
+			FormClosing += new System.Windows.Forms.FormClosingEventHandler( this.MainForm_FormClosing );
 		}
 
 		private void MainForm_Load( object sender, EventArgs e )
@@ -497,7 +497,7 @@ namespace SoldaZo.VpnUtility
 			Connected( false );
 		}
 
-		public void DialButton_Click( object sender, EventArgs e )
+		public void ConnectButton_Click( object sender, EventArgs e )
 		{
 			// The one button both connects and cancels or disconnects, depending on the manager's
 			// state.
@@ -615,7 +615,7 @@ namespace SoldaZo.VpnUtility
 			Manager.Exit();
 		}
 
-		private void Form1_FormClosing( object sender, FormClosingEventArgs e )
+		private void MainForm_FormClosing( object sender, FormClosingEventArgs e )
 		{
 			// Returns without cancelling, so Windows shutdown is not blocked.
 			if( e.CloseReason == CloseReason.WindowsShutDown ) return;
@@ -650,7 +650,7 @@ namespace SoldaZo.VpnUtility
 			Manager.toggleSaveSettings();
 		}
 
-		private void groupBox2_Enter( object sender, EventArgs e )
+		private void statusGroupBox_Enter( object sender, EventArgs e )
 		{
 		}
 
@@ -694,7 +694,7 @@ namespace SoldaZo.VpnUtility
 		}
 
 
-		private void linkLabel1_LinkClicked( object sender, LinkLabelLinkClickedEventArgs e )
+		private void whatsMyIp_LinkClicked( object sender, LinkLabelLinkClickedEventArgs e )
 		{
 			launchUrl( "https://vendor.example/proxyservice/geoip/whatsmyip.html?src=vpn-utility" );
 		}
