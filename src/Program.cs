@@ -11,9 +11,9 @@ namespace SoldaZo.VpnUtility
         {
             // Every copy must pass this same identifier string, or the running copy will not be
             // found.
-            using(var ASingleInstanceObject = new SingleProgramInstance("2df9a5e3-7bd1-4e58-95ba-bab9052680f8"))
+            using(var singleInstance = new SingleProgramInstance("2df9a5e3-7bd1-4e58-95ba-bab9052680f8"))
             {
-                if (ASingleInstanceObject.IsSingleInstance)
+                if (singleInstance.IsSingleInstance)
                 {
                     //Only the FIRST instance of this application will actually get this entry point.
                     Application.EnableVisualStyles();
@@ -25,7 +25,7 @@ namespace SoldaZo.VpnUtility
                 else
                 {
                     // Notify the "first instance" of this application to activate itself.
-                    ASingleInstanceObject.RaiseOtherProcess();
+                    singleInstance.RaiseOtherProcess();
                 }
             }
         }

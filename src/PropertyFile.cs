@@ -38,12 +38,12 @@ namespace SoldaZo.VpnUtility
         /// <summary>
         /// Reads data off the specified value name
         /// </summary>
-        public string read(string Key, string defawlt)
+        public string read(string Key, string defaultValue)
         {
             StringBuilder result = new StringBuilder(1024);
             // Values beyond 1023 characters come back truncated, as 1024 includes the terminator; a
-            // missing key yields defawlt.
-            GetPrivateProfileString("VPN", Key, defawlt, result, 1024, path);
+            // missing key yields defaultValue.
+            GetPrivateProfileString("VPN", Key, defaultValue, result, 1024, path);
             return result.ToString();
         }
     }
