@@ -36,8 +36,8 @@ namespace SoldaZo.VpnUtility
 		private Label versionLabel;
 		private Color activeColor = Color.LightGoldenrodYellow;
 		private PictureBox countryFlag;
-		private Image usFlag = ( Image )Properties.Resources.ResourceManager.GetObject( "us_64x64" );
-		private Image ukFlag = ( Image )Properties.Resources.ResourceManager.GetObject( "uk_64x64" );
+		private Image usFlag = Resources.us_64x64;
+		private Image ukFlag = Resources.uk_64x64;
 		private CheckBox doNotSave;
 		private GroupBox accountGroupBox;
 		private GroupBox statusGroupBox;
@@ -408,19 +408,14 @@ namespace SoldaZo.VpnUtility
 
 		private static Icon rotatedLogo()
 		{
-			object obj = Properties.Resources.ResourceManager.GetObject( "logo" + self.logoNum );
-			return ( Icon )obj;
+			return ( Icon )Properties.Resources.ResourceManager.GetObject( "logo" + self.logoNum );
 		}
 
 		private static void TimerEventProcessor( Object myObject, EventArgs myEventArgs )
 		{
 			// One tick per second, so the tick count is the number of connected seconds. Format
 			// "c" turns 3725 into "01:02:05" and 90061 into "1.01:01:01".
-			long seconds = ++self.elapsed;
-
-			var elapsed = TimeSpan.FromSeconds( seconds );
-
-			self.connectionTimeLabel.Text = elapsed.ToString( "c" );
+			self.connectionTimeLabel.Text = TimeSpan.FromSeconds( ++self.elapsed ).ToString( "c" );
 		}
 
 		public void StatusTextBoxAppend( string str )
