@@ -175,9 +175,8 @@ namespace SoldaZo.VpnUtility
                 customPhoneBook = new RasPhoneBook();
                 customPhoneBookOpened = false;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                e.ToString();
             }
 
         }
@@ -199,28 +198,28 @@ namespace SoldaZo.VpnUtility
             startInSystemTray = props.read("startinsystemtray", "0") == "1";
 
             sendToTrayAfterConnect = props.read("sendtotrayafterconnect", "0") == "1";
-            string showConnectedDialogString = props.read("showconnecteddialog", "2");
-            if (showConnectedDialogString == "2")
+            string flag = props.read("showconnecteddialog", "2");
+            if (flag == "2")
             {
                 showConnectedDialog = true;
             }
             else
             {
-                showConnectedDialog = showConnectedDialogString == "1";
+                showConnectedDialog = flag == "1";
             }
-            showConnectedDialogString = props.read("promptonexitifconnected", "2");
-            if (showConnectedDialogString == "2")
+            flag = props.read("promptonexitifconnected", "2");
+            if (flag == "2")
             {
                 promptOnExitIfConnected = true;
             }
             else
             {
-                promptOnExitIfConnected = showConnectedDialogString == "1";
+                promptOnExitIfConnected = flag == "1";
             }
 
-            object name = Registry.GetValue(startupRegKey, appName, "");
+            object location = Registry.GetValue(startupRegKey, appName, "");
 
-            AutoStart = ((String)name) != "";
+            AutoStart = ((String)location) != "";
         }
 
         /// <summary>
@@ -557,7 +556,7 @@ namespace SoldaZo.VpnUtility
                 {
                     this.MainForm.Hide();
                 }
-            };
+            }
 
             // Any outcome other than connected leaves the form in the disconnected state,
             // including the error branch, which does not set it itself.
